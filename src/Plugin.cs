@@ -33,7 +33,7 @@ public class Plugin : BaseUnityPlugin
 
     private void Awake()
     {
-        Log = base.Logger;
+        Log = Logger;
 
         // Регистрация конфигов
         ConfigSpawnRarity = Config.Bind("General", "SpawnRarity", 75, "Шанс спавна Verity на планетах (0 = отключить, 75 = средне, 200+ = очень часто)");

@@ -113,7 +113,7 @@ public class VerityItemScript : GrabbableObject
     {
         if (Plugin.VerityEnemyData != null)
         {
-            GameObject enemyObj = (GameObject)RoundManager.Instance.SpawnEnemyGameObject(spawnPos, -1f, 0, Plugin.VerityEnemyData);
+            GameObject enemyObj = RoundManager.Instance.SpawnEnemyGameObject(spawnPos, -1f, 0, Plugin.VerityEnemyData);
             if (enemyObj != null && enemyObj.TryGetComponent(out VerityEnemyScript script))
             {
                 script.SetTargetClientRpc(victimClientId);
